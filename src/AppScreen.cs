@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Elvanex.Launcher
+{
+    public class AppScreen : MonoBehaviour
+    {
+        [SerializeField] private ScreenType screenType;
+
+        public ScreenType ScreenType => screenType;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Elvanex.Launcher
+{
+    public enum BuildType
+    {
+        Alpha,
+        Prototypes
+    }
+}

@@ -1,0 +1,7 @@
+namespace Elvanex.Launcher
+{
+    public interface IEnter
+    {
+        void Enter();
+    }
+}

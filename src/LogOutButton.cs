@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Elvanex.Launcher
+{
+    public class LogOutButton : MonoBehaviour 
+    {
+        private void Awake()
+        {
+            GetComponent<Button>().onClick.AddListener(SingletonBehaviour<FirebaseAuthManager>.Instance.SignOut);
+        }
+    }
+}
