@@ -11,6 +11,8 @@ namespace Elvanex.Launcher
 {
     public class FirebaseAuthManager : SingletonBehaviour<FirebaseAuthManager>
     {
+        [SerializeField] private string accessCheckUrl = "https://auth-functions.example/checkAuthFromToken";
+
         public Result PatreonResult { get; private set; }
 
         public FirebaseAuth Auth { get; private set; }
@@ -246,7 +248,7 @@ namespace Elvanex.Launcher
             
             string idToken = task.Result;
 
-            string url = "https://auth-functions.example/checkAuthFromToken";  
+            string url = accessCheckUrl;
             
             url += "?idToken=" + idToken;
             

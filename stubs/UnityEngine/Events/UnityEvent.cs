@@ -1,0 +1,19 @@
+// Stand-in for Unity's UnityEvent and UnityAction (UnityEngine.Events).
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => listeners.Add(call);
+
+        public void Invoke()
+        {
+            foreach (var listener in listeners.ToArray()) listener();
+        }
+    }
+}
