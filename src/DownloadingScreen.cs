@@ -35,6 +35,13 @@ namespace Elvanex.Launcher
 
             yield return new WaitUntil(() => getLatestVersionTask.IsCompleted);
 
+            if (getLatestVersionTask.IsFaulted)
+            {
+                SingletonBehaviour<ExceptionManager>.Instance.ShowException(getLatestVersionTask.Exception.Message);
+                Debug.LogError(getLatestVersionTask.Exception);
+                yield break;
+            }
+
             string version = getLatestVersionTask.Result;
 
             Firebase.Storage.StorageProgress<Firebase.Storage.DownloadState> downloadProgress = new Firebase.Storage.StorageProgress<Firebase.Storage.DownloadState>(
