@@ -3,7 +3,8 @@
 //   click PATH        invokes the onClick of an active, interactable Button
 //   type PATH TEXT    sets the text of a TMP_InputField
 //   look              prints the active objects with their texts, fields, buttons and fill amounts
-// PATH is an object's name, or its names from the root joined by '/', as far as needed to tell it apart.
+// PATH is an object's name, or its names from the root joined by '/', as far as needed to tell it apart (names
+// between may be left out).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -102,9 +103,18 @@ namespace UnityEngine
             Look();
         }
 
-        /// <summary>The objects whose path ends with the given one.</summary>
+        /// <summary>The objects of the path's last name whose parents hold its other names, in order.</summary>
         public static GameObject[] Find(string path, bool includeInactive = false) =>
-            GameObject.all.Where(g => (includeInactive || g.activeInHierarchy) && ("/" + g.Path).EndsWith("/" + path)).ToArray();
+            GameObject.all.Where(g => (includeInactive || g.activeInHierarchy) && Matches(g, path.Split('/'))).ToArray();
+
+        private static bool Matches(GameObject gameObject, string[] names)
+        {
+            int left = names.Length - 1;
+            if (gameObject.name != names[left]) return false;
+            for (var parent = gameObject.parent; parent != null && left > 0; parent = parent.parent)
+                if (parent.name == names[left - 1]) left--;
+            return left == 0;
+        }
 
         public static void Look()
         {
