@@ -17,6 +17,16 @@ namespace Elvanex.Launcher.Tests
         private void LogIn(string email, string password) =>
             Do($"type Login/usernameField {email}", $"type Login/passwordField {password}", "click loginButton");
 
+        /// <summary>Signs a verified user in, the access check answering paid without prototype access.</summary>
+        private void LogInPaid(string email, string password)
+        {
+            Accounts((email, password, true));
+            CheckAuthFromToken.SetAnswer(true, false);
+            StartAtLogin();
+            LogIn(email, password);
+            RunUntil(ScreenType.Landing);
+        }
+
         [Fact]
         public void RegisterCreatesTheAccountAndPollsUntilVerified()
         {
@@ -54,11 +64,7 @@ namespace Elvanex.Launcher.Tests
         [Fact]
         public void LoginSavesCredentialsAndPaidUserWithoutPrototypesSeesAlphaOnly()
         {
-            Accounts(("cat@example.com", "secret3", true));
-            CheckAuthFromToken.SetAnswer(true, false);
-            StartAtLogin();
-            LogIn("cat@example.com", "secret3");
-            RunUntil(ScreenType.Landing);
+            LogInPaid("cat@example.com", "secret3");
             Assert.Equal("cat@example.com", Saved.UserName);
             Assert.True(Active("Alpha"));
             Assert.False(Active("Prototypes"));
@@ -108,11 +114,7 @@ namespace Elvanex.Launcher.Tests
         [Fact]
         public void LogOutForgetsTheUser()
         {
-            Accounts(("gus@example.com", "secret7", true));
-            CheckAuthFromToken.SetAnswer(true, false);
-            StartAtLogin();
-            LogIn("gus@example.com", "secret7");
-            RunUntil(ScreenType.Landing);
+            LogInPaid("gus@example.com", "secret7");
             RunUntil(() => Text("loggedInUserText") == "gus@example.com");
 
             Do("click logOutButton");

@@ -115,7 +115,7 @@ namespace Elvanex.Launcher.Tests
             PublishAlpha(Zip((App.ExeName, Game)), "1");
             foreach (var (version, button) in new[] { ("1", "playView/uninstallButton"), ("0", "updateView/updateUninstallButton") })
             {
-                string zip = Install(version);
+                Install(version);
                 StartAtLogin();
                 EnterLanding();
                 Do("click " + button);
