@@ -252,7 +252,7 @@ namespace Elvanex.Launcher
             
             url += "?idToken=" + idToken;
             
-            UnityWebRequest www = UnityWebRequest.Get(url);
+            using UnityWebRequest www = UnityWebRequest.Get(url);
             yield return www.SendWebRequest();
             
             if (www.result != UnityWebRequest.Result.Success)

@@ -26,6 +26,13 @@ namespace Elvanex.Launcher
                 progressText.text = "Uninstalling existing game...";
 
                 yield return new WaitUntil(() => task.IsCompleted);
+
+                if (task.IsFaulted)
+                {
+                    SingletonBehaviour<ExceptionManager>.Instance.ShowException(task.Exception.Message);
+                    Debug.LogError(task.Exception);
+                    yield break;
+                }
             }
 
             Progress progress = new Progress();

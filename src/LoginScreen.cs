@@ -29,7 +29,7 @@ namespace Elvanex.Launcher
 
             registerButton.onClick.AddListener(() =>
             {
-                loginButton.interactable = false;
+                registerButton.interactable = false;
 
                 SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Register);
             });

@@ -26,6 +26,12 @@ namespace Elvanex.Launcher
                 progressText.text = "Uninstalling existing game...";
 
                 yield return new WaitUntil(() => task.IsCompleted);
+
+                if (task.IsFaulted)
+                {
+                    SingletonBehaviour<ExceptionManager>.Instance.ShowException(task.Exception.Message);
+                    Debug.LogError(task.Exception);
+                }
             }
 
             SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Landing);

@@ -35,6 +35,7 @@ namespace Elvanex.Launcher
             if (task.IsFaulted)
             {
                 Debug.LogError(task.Exception);
+                updateButton.gameObject.SetActive(true);
 
                 yield break;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -121,6 +122,26 @@ namespace Elvanex.Launcher.Tests
                 Do("click " + button);
                 RunUntil(() => Screen == ScreenType.Landing && Active("Alpha/manageViews/installView"));
                 Assert.False(File.Exists(Path.Combine(InstallPath, App.ExeName)));
+            }
+
+            // A file that can't be deleted: immutable for root, in a read-only folder for other users
+            Install("1");
+            void Lock(bool locked)
+            {
+                Process.Start("chattr", (locked ? "+i " : "-i ") + App.ExePath(BuildType.Alpha)).WaitForExit();
+                File.SetUnixFileMode(InstallPath, (UnixFileMode)Convert.ToInt32(locked ? "555" : "755", 8));
+            }
+            Lock(true);
+            try
+            {
+                StartAtLogin();
+                EnterLanding();
+                Do("click playView/uninstallButton");
+                RunUntil(() => Screen == ScreenType.Landing && Text("ExceptionManager/text").Contains("denied"));
+            }
+            finally
+            {
+                Lock(false);
             }
         }
 

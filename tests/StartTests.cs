@@ -39,11 +39,13 @@ namespace Elvanex.Launcher.Tests
         [Fact]
         public void UpdateLauncherStartsTheUpdaterWithTheLauncherDirectoryAndQuits()
         {
-            string updater = Publish("elvanex-launcher-updater", App.UpdaterName, Encoding.ASCII.GetBytes("#!/bin/sh\necho \"$1\" > \"$0.ran\"\n"));
-            File.SetUnixFileMode(updater, (UnixFileMode)Convert.ToInt32("755", 8));
             Start("2.0.0");
             RunUntil(ScreenType.UpdateLauncher);
+            Do("click updateButton");
+            RunUntil(() => Active("UpdateLauncher/updateButton"));
 
+            string updater = Publish("elvanex-launcher-updater", App.UpdaterName, Encoding.ASCII.GetBytes("#!/bin/sh\necho \"$1\" > \"$0.ran\"\n"));
+            File.SetUnixFileMode(updater, (UnixFileMode)Convert.ToInt32("755", 8));
             Do("click updateButton");
             RunUntil(() => Engine.HasQuit);
             string ran = App.UpdaterPath() + ".ran";

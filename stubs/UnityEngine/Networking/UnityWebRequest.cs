@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -28,6 +28,11 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
+
+        // The shared HttpClient holds nothing for one request.
+        public void Dispose()
+        {
+        }
 
         public UnityWebRequestAsyncOperation SendWebRequest() => new UnityWebRequestAsyncOperation(Send());
 
