@@ -49,14 +49,14 @@ namespace Elvanex.Launcher
                     FirebaseAuthManager authManager = GetComponent<FirebaseAuthManager>();
                     authManager.Initialize();
 
-                    SingletonBehaviour<AppScreenController>.Instance.EnterScreen(startupScreen);
+                    AppScreenController.Instance.EnterScreen(startupScreen);
                     authManager.AttemptAutoSignIn();
                 }
                 else
                 {
                     Debug.Log($"Local launcher version {this.version} is out of date compared to remote {remoteLauncherVersion}.");
 
-                    SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.UpdateLauncher);
+                    AppScreenController.Instance.EnterScreen(ScreenType.UpdateLauncher);
                 }
             }
         }

@@ -37,7 +37,7 @@ namespace Elvanex.Launcher
 
             if (getLatestVersionTask.IsFaulted)
             {
-                SingletonBehaviour<ExceptionManager>.Instance.ShowException(getLatestVersionTask.Exception.Message);
+                ExceptionManager.Instance.ShowException(getLatestVersionTask.Exception.Message);
                 Debug.LogError(getLatestVersionTask.Exception);
                 yield break;
             }
@@ -57,12 +57,12 @@ namespace Elvanex.Launcher
 
             if (downloadTask.IsFaulted)
             {
-                SingletonBehaviour<ExceptionManager>.Instance.ShowException(downloadTask.Exception.Message);
+                ExceptionManager.Instance.ShowException(downloadTask.Exception.Message);
                 Debug.LogError(downloadTask.Exception);
             }
             else
             {
-                SingletonBehaviour<AppScreenController>.Instance
+                AppScreenController.Instance
                     .EnterScreen<InstallingScreen>(ScreenType.Installing)
                     .Initialize(buildType, version);
             }
@@ -89,7 +89,7 @@ namespace Elvanex.Launcher
             }
             downloadTask = null;
 
-            SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Landing);
+            AppScreenController.Instance.EnterScreen(ScreenType.Landing);
         }
 
         private void OnDestroy()

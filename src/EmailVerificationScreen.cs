@@ -20,17 +20,17 @@ namespace Elvanex.Launcher
             {
                 resendEmailButton.interactable = false;
 
-                SingletonBehaviour<FirebaseAuthManager>.Instance.AttemptSendEmailVerification();
+                FirebaseAuthManager.Instance.AttemptSendEmailVerification();
             });
 
             enterLoginButton.onClick.AddListener(() =>
             {
                 enterLoginButton.interactable = false;
 
-                SingletonBehaviour<FirebaseAuthManager>.Instance.StopCheckingForEmailVerification();
-                SingletonBehaviour<FirebaseAuthManager>.Instance.SignOut();
+                FirebaseAuthManager.Instance.StopCheckingForEmailVerification();
+                FirebaseAuthManager.Instance.SignOut();
 
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Login);
+                AppScreenController.Instance.EnterScreen(ScreenType.Login);
             });
         }
     }

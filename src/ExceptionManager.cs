@@ -10,8 +10,8 @@ namespace Elvanex.Launcher
         private void Awake()
         {
             ClearText();
-            SingletonBehaviour<FirebaseAuthManager>.Instance.OnException += (error) => ShowException(error.ToString());
-            SingletonBehaviour<AppScreenController>.Instance.OnScreenChange += () => ClearText();
+            FirebaseAuthManager.Instance.OnException += (error) => ShowException(error.ToString());
+            AppScreenController.Instance.OnScreenChange += () => ClearText();
         }
 
         public void ShowException(string content)
@@ -28,7 +28,7 @@ namespace Elvanex.Launcher
 
             text.text = content.ToString();
 
-            SingletonBehaviour<AppScreenController>.Instance.ReEnterScreen();
+            AppScreenController.Instance.ReEnterScreen();
 
             yield return new WaitForSeconds(5f);
 

@@ -19,7 +19,7 @@ namespace Elvanex.Launcher
             {
                 backButton.interactable = false;
 
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Landing);
+                AppScreenController.Instance.EnterScreen(ScreenType.Landing);
             });
         }
 
@@ -36,7 +36,7 @@ namespace Elvanex.Launcher
 
         private void Install()
         {
-            SingletonBehaviour<AppScreenController>.Instance.EnterScreen<DownloadingScreen>(ScreenType.Downloading).Initialize(buildType);
+            AppScreenController.Instance.EnterScreen<DownloadingScreen>(ScreenType.Downloading).Initialize(buildType);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Elvanex.Launcher
 
                 if (task.IsFaulted)
                 {
-                    SingletonBehaviour<ExceptionManager>.Instance.ShowException(task.Exception.Message);
+                    ExceptionManager.Instance.ShowException(task.Exception.Message);
                     Debug.LogError(task.Exception);
                     yield break;
                 }
@@ -49,13 +49,13 @@ namespace Elvanex.Launcher
 
             if (installTask.IsFaulted)
             {
-                SingletonBehaviour<ExceptionManager>.Instance.ShowException(installTask.Exception.Message);
+                ExceptionManager.Instance.ShowException(installTask.Exception.Message);
                 Debug.LogError(installTask.Exception);
             }
             else if (installTask.IsCompleted)
             {
                 Debug.Log("Done install!");
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Landing);
+                AppScreenController.Instance.EnterScreen(ScreenType.Landing);
             }
         }
     }

@@ -10,7 +10,7 @@ namespace Elvanex.Launcher
         public void Enter()
         {
             alpha.Initialize(true);
-            prototypes.Initialize(SingletonBehaviour<FirebaseAuthManager>.Instance.PatreonResult.HasPrototypeAccess);
+            prototypes.Initialize(FirebaseAuthManager.Instance.PatreonResult.HasPrototypeAccess);
         }
     }
 }

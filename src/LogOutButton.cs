@@ -7,7 +7,7 @@ namespace Elvanex.Launcher
     {
         private void Awake()
         {
-            GetComponent<Button>().onClick.AddListener(SingletonBehaviour<FirebaseAuthManager>.Instance.SignOut);
+            GetComponent<Button>().onClick.AddListener(FirebaseAuthManager.Instance.SignOut);
         }
     }
 }

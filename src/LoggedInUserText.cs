@@ -11,14 +11,14 @@ namespace Elvanex.Launcher
         private void Start()
         {
             text = GetComponent<TMP_Text>();
-            SingletonBehaviour<FirebaseAuthManager>.Instance.Auth.StateChanged += Auth_StateChanged;
+            FirebaseAuthManager.Instance.Auth.StateChanged += Auth_StateChanged;
         }
 
         private void Auth_StateChanged(object sender, EventArgs e)
         {
-            if (SingletonBehaviour<FirebaseAuthManager>.Instance.Auth.CurrentUser != null)
+            if (FirebaseAuthManager.Instance.Auth.CurrentUser != null)
             {
-                text.text = SingletonBehaviour<FirebaseAuthManager>.Instance.Auth.CurrentUser.Email ?? "";
+                text.text = FirebaseAuthManager.Instance.Auth.CurrentUser.Email ?? "";
             }
             else
             {

@@ -24,29 +24,29 @@ namespace Elvanex.Launcher
             {
                 loginButton.interactable = false;
 
-                SingletonBehaviour<FirebaseAuthManager>.Instance.AttemptSignIn(usernameField.text, passwordField.text);
+                FirebaseAuthManager.Instance.AttemptSignIn(usernameField.text, passwordField.text);
             });
 
             registerButton.onClick.AddListener(() =>
             {
                 registerButton.interactable = false;
 
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Register);
+                AppScreenController.Instance.EnterScreen(ScreenType.Register);
             });
 
             forgotPasswordButton.onClick.AddListener(() =>
             {
                 forgotPasswordButton.interactable = false;
 
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.ResetPassword);
+                AppScreenController.Instance.EnterScreen(ScreenType.ResetPassword);
             });
 
-            SingletonBehaviour<FirebaseAuthManager>.Instance.OnCurrentUserVerified += OnUserSignedIn;
+            FirebaseAuthManager.Instance.OnCurrentUserVerified += OnUserSignedIn;
         }
 
         private void OnUserSignedIn()
         {
-            SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Landing);
+            AppScreenController.Instance.EnterScreen(ScreenType.Landing);
         }
     }
 }

@@ -22,14 +22,14 @@ namespace Elvanex.Launcher
             {
                 registerButton.interactable = false;
 
-                SingletonBehaviour<FirebaseAuthManager>.Instance.AttemptRegistration(usernameField.text, passwordField.text);
+                FirebaseAuthManager.Instance.AttemptRegistration(usernameField.text, passwordField.text);
             });
 
             enterLoginButton.onClick.AddListener(() =>
             {
                 enterLoginButton.interactable = false;
 
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Login);
+                AppScreenController.Instance.EnterScreen(ScreenType.Login);
             });
         }
     }

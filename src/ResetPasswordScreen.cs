@@ -21,14 +21,14 @@ namespace Elvanex.Launcher
             {
                 resetPasswordButton.interactable = false;
 
-                SingletonBehaviour<FirebaseAuthManager>.Instance.AttemptPasswordResetEmail(emailField.text);
+                FirebaseAuthManager.Instance.AttemptPasswordResetEmail(emailField.text);
             });
 
             backButton.onClick.AddListener(() =>
             {
                 backButton.interactable = false;
 
-                SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Login);
+                AppScreenController.Instance.EnterScreen(ScreenType.Login);
             });
         }
     }

@@ -51,28 +51,28 @@ namespace Elvanex.Launcher
 
             updateButton.onClick.AddListener(() =>
             {
-                SingletonBehaviour<AppScreenController>.Instance
+                AppScreenController.Instance
                     .EnterScreen<InstallScreen>(ScreenType.Install)
                     .Initialize(buildType);
             });
 
             installButton.onClick.AddListener(() =>
             {
-                SingletonBehaviour<AppScreenController>.Instance
+                AppScreenController.Instance
                     .EnterScreen<InstallScreen>(ScreenType.Install)
                     .Initialize(buildType);
             });
 
             uninstallButton.onClick.AddListener(() =>
             {
-                SingletonBehaviour<AppScreenController>.Instance
+                AppScreenController.Instance
                     .EnterScreen<UninstallingScreen>(ScreenType.Uninstalling)
                     .Initialize(buildType);
             });
 
             updateUninstallButton.onClick.AddListener(() =>
             {
-                SingletonBehaviour<AppScreenController>.Instance
+                AppScreenController.Instance
                     .EnterScreen<UninstallingScreen>(ScreenType.Uninstalling)
                     .Initialize(buildType);
             });

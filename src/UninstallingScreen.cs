@@ -29,12 +29,12 @@ namespace Elvanex.Launcher
 
                 if (task.IsFaulted)
                 {
-                    SingletonBehaviour<ExceptionManager>.Instance.ShowException(task.Exception.Message);
+                    ExceptionManager.Instance.ShowException(task.Exception.Message);
                     Debug.LogError(task.Exception);
                 }
             }
 
-            SingletonBehaviour<AppScreenController>.Instance.EnterScreen(ScreenType.Landing);
+            AppScreenController.Instance.EnterScreen(ScreenType.Landing);
         }
     }
 }
