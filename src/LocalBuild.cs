@@ -20,7 +20,7 @@ namespace Elvanex.Launcher
             {
                 
                 if (Directory.GetFiles(App.DefaultInstallPath(buildType)).
-                    FirstOrDefault(f => Path.GetFileName(f) == "Elvanex.exe") != null)
+                    FirstOrDefault(f => Path.GetFileName(f) == App.ExeName) != null)
                 {
                     var path = Path.Combine(App.DefaultInstallPath(buildType), versionTextFileName);
                     if (File.Exists(path))
