@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Threading;
 using System.Threading.Tasks;
+using Firebase.Storage;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -44,7 +45,7 @@ namespace Elvanex.Launcher
 
             string version = getLatestVersionTask.Result;
 
-            Firebase.Storage.StorageProgress<Firebase.Storage.DownloadState> downloadProgress = new Firebase.Storage.StorageProgress<Firebase.Storage.DownloadState>(
+            var downloadProgress = new StorageProgress<DownloadState>(
                 state => {
                     UpdateProgress(state.BytesTransferred, state.TotalByteCount);
                 }
@@ -72,12 +73,12 @@ namespace Elvanex.Launcher
 
         private void UpdateProgress(long bytesTransferred, long totalByteCount)
         {
-            float percent = totalByteCount == 0 ? 0f : ((float)bytesTransferred) / ((float)totalByteCount);
+            float percent = totalByteCount == 0 ? 0f : (float)bytesTransferred / totalByteCount;
             progressBar.fillAmount = percent;
 
             // Convert to MB
-            float mbytesTransferred = ((float)bytesTransferred) / 1000f / 1000f;
-            float mbytesTotal = ((float)totalByteCount) / 1000f / 1000f;
+            float mbytesTransferred = bytesTransferred / 1000f / 1000f;
+            float mbytesTotal = totalByteCount / 1000f / 1000f;
             progressText.text = $"{mbytesTransferred:0.00}MB / {mbytesTotal:0.00}MB";
         }
 

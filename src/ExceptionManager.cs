@@ -26,7 +26,7 @@ namespace Elvanex.Launcher
 
             yield return new WaitForSeconds(0.1f);
 
-            text.text = content.ToString();
+            text.text = content;
 
             AppScreenController.Instance.ReEnterScreen();
 

@@ -236,14 +236,14 @@ namespace Elvanex.Launcher
             {
                 Debug.LogError("TokenAsync was canceled.");
                 OnCurrentUserNotVerified?.Invoke();
-                yield break;;
+                yield break;
             }
             
             if (task.IsFaulted)
             {
                 Debug.LogError("TokenAsync encountered an error: " + task.Exception);
                 OnCurrentUserNotVerified?.Invoke();
-                yield break;;
+                yield break;
             }
             
             string idToken = task.Result;
@@ -257,7 +257,7 @@ namespace Elvanex.Launcher
             
             if (www.result != UnityWebRequest.Result.Success)
             {   
-                OnException?.Invoke(www.error.ToString());
+                OnException?.Invoke(www.error);
                 Debug.Log(www.error);
                 yield break;
             }

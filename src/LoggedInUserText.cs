@@ -22,7 +22,7 @@ namespace Elvanex.Launcher
             }
             else
             {
-                text.text = $"No user!";
+                text.text = "No user!";
             }
         }
     }

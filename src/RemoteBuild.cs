@@ -71,18 +71,14 @@ namespace Elvanex.Launcher
 
         public static async Task<string> GetLatestBuildVersion(BuildType buildType)
         {
-            var reference = BuildCloudStorage.GetReference(BuildBucket(buildType), BuildFilename((buildType)));
-            var task = CheckLatestVersion(reference);
-            await task;
-            return task.Result;
+            var reference = BuildCloudStorage.GetReference(BuildBucket(buildType), BuildFilename(buildType));
+            return await CheckLatestVersion(reference);
         }
 
         public static async Task<string> GetLatestLauncherVersion()
         {
             var reference = BuildCloudStorage.GetReference(LauncherBucket(), LauncherFilename());
-            var task = CheckLatestVersion(reference);
-            await task;
-            return task.Result;
+            return await CheckLatestVersion(reference);
         }
 
         private static async Task<string> CheckLatestVersion(StorageReference reference)

@@ -40,7 +40,7 @@ namespace Elvanex.Launcher
                 yield break;
             }
 
-            Debug.Log($"Downloaded launcher updater.");
+            Debug.Log("Downloaded launcher updater.");
 
             string currentDirectory = Directory.GetCurrentDirectory();
             Process.Start(App.UpdaterPath(), $"\"{currentDirectory}\"");

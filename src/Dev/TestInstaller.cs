@@ -1,5 +1,4 @@
 using System.Collections;
-using Elvanex.Launcher;
 using UnityEngine;
 
 namespace Elvanex.Launcher.Dev
